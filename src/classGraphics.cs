@@ -378,7 +378,8 @@ public class classGraphics
                 }
             }
 
-            System.Drawing.Size sizFinal = new Size(ptEnd.X - ptStart.X, ptEnd.Y - ptStart.Y);
+            // The box from ptStart to ptEnd holds both end rows and columns.
+            System.Drawing.Size sizFinal = new Size(ptEnd.X - ptStart.X + 1, ptEnd.Y - ptStart.Y + 1);
             Bitmap bmpFinal = new Bitmap(sizFinal.Width, sizFinal.Height);
 
             //make bad pixels transparent

@@ -165,10 +165,12 @@ namespace SpriteCloneMachine_Gymnasts
             {
                 string strDirectory = Directory.GetCurrentDirectory();
                 // When run from a bin\Debug folder the project's Resources folder is used;
-                // otherwise the working directory itself, without a trailing separator.
+                // otherwise the working directory itself. Either ends with a separator.
                 int index = strDirectory.IndexOf(@"\bin\Debug");
                 if (index > 0)
                     strDirectory = strDirectory.Substring(0, index) + @"\Resources\";
+                else
+                    strDirectory += Path.DirectorySeparatorChar;
                 return strDirectory;
             }
             #endregion//public methods
@@ -390,7 +392,7 @@ namespace SpriteCloneMachine_Gymnasts
                 for (int i = 0; i < lstFiles.Count; i++)
                 {
                     string strFile = lstFiles[i];
-                    int index = strFile.LastIndexOf(@"\");
+                    int index = strFile.LastIndexOf(Path.DirectorySeparatorChar);
                     string strFilenameOnly = strFile;
                     if (index > 0)
                         strFilenameOnly = strFile.Substring(index + 1);
@@ -430,8 +432,10 @@ namespace SpriteCloneMachine_Gymnasts
                             // Only slot 0 is filled from disk here; the rest of the array, sized
                             // as four quadrants, is left for GenerateFirstQuadrantImages.
                             data.cLimbImages.bmpImages = new Bitmap[(4 * formSpriteCloneMachine_Gymnasts.cSprite.NumImagesPerQuadrant)];
-                            data.cLimbImages.bmpImages[0] = (Bitmap)System.Drawing.Image.FromFile(newfilename);
-                            index = newfilename.LastIndexOf(@"\");
+                            // Copied into a 32-bit ARGB bitmap: Mono's MakeTransparent leaves the
+                            // background of a 24-bit file opaque.
+                            data.cLimbImages.bmpImages[0] = new Bitmap(System.Drawing.Image.FromFile(newfilename));
+                            index = newfilename.LastIndexOf(Path.DirectorySeparatorChar);
                             if (index > 0)
                             {
                                 newfilename = newfilename.Substring(index + 1, newfilename.Length - index - 5);
@@ -697,6 +701,8 @@ namespace SpriteCloneMachine_Gymnasts
             // These handlers are wired up in both modes, so the loading sprite also reacts to the
             // mouse and to activation.
             this.Activated += new EventHandler(FormGymnast_Activated);
+            // Being shown starts the walk in too, where activation comes later or never.
+            this.VisibleChanged += new EventHandler(FormGymnast_Activated);
             this.MouseEnter += new EventHandler(FormGymnast_MouseEnter);
             this.MouseMove += new MouseEventHandler(FormGymnast_MouseMove);
 
@@ -733,8 +739,8 @@ namespace SpriteCloneMachine_Gymnasts
 
         private void FormGymnast_Activated(object sender, EventArgs e)
         {
-            // Only the first activation starts the walk in; later activations leave the state
-            // alone.
+            // Only the first activation or showing starts the walk in; later ones leave the
+            // state alone.
             switch (FSM)
             {
                 case enuGymast_FSM.newBorn:

@@ -115,7 +115,7 @@ namespace SpriteCloneMachine_Gymnasts {
 			// the sprite file is found there.
 			int intInDebugSubDir = strDir.IndexOf("bin\\Debug");
 			if(intInDebugSubDir > 0) strDir = strDir.Substring(0, intInDebugSubDir);
-			cSprite = cSpriteMaker.Load(strDir + "gymnast.sp3");
+			cSprite = cSpriteMaker.Load(System.IO.Path.Combine(strDir, "gymnast.sp3"));
 			// This first gymnast is built with the extra true flag and kept in a static field
 			// before the uniform images are loaded.
 			frmGymnastLoading = new formGymnast(ref cSprite, true);

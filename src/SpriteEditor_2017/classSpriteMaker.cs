@@ -7,7 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
 using System.IO;
 
-using classMath3;
+using static classMath3;
 namespace SpriteEditor_2017
 {
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using classMath3;
+using static classMath3;
 
 namespace SpriteEditor_2017
 {

@@ -1,0 +1,4 @@
+using Xunit;
+
+// Windows Forms here wants one thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
