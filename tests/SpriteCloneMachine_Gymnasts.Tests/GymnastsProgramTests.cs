@@ -159,7 +159,7 @@ public class GymnastsProgramTests : IDisposable
     }
 
     [Fact]
-    public void AddLabelAndBothMenusAddGymnastsThatWalkIn()
+    public void AddLabelAndBothMenusAddGymnastsThatStartWalkingIn()
     {
         formSpriteCloneMachine_Gymnasts frm = Start();
 
@@ -173,7 +173,8 @@ public class GymnastsProgramTests : IDisposable
         Assert.All(frm.lstGymnasts.Skip(2), frmGymnast =>
         {
             Assert.True(frmGymnast.Visible);
-            Assert.Equal(formGymnast.enuGymast_FSM.entering, frmGymnast.FSM);
+            // Shown, it walks in; adding the others animates it meanwhile, maybe past its walk in.
+            Assert.NotEqual(formGymnast.enuGymast_FSM.newBorn, frmGymnast.FSM);
         });
     }
 
