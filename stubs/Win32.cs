@@ -78,10 +78,11 @@ namespace PerPixelForm {
 			Control frm = Control.FromHandle(hwnd);
 			IntPtr hBitmap;
 			if(frm == null || !dicSelected.TryGetValue(hdcSrc, out hBitmap) || hBitmap == IntPtr.Zero) return false;
+			frm.Bounds = new Rectangle(pptDst.x, pptDst.y, psize.cx, psize.cy);
 			Image imgOld = frm.BackgroundImage;
+			frm.BackgroundImageLayout = ImageLayout.None;
 			frm.BackgroundImage = Image.FromHbitmap(hBitmap);
 			if(imgOld != null) imgOld.Dispose();
-			frm.Bounds = new Rectangle(pptDst.x, pptDst.y, psize.cx, psize.cy);
 			return true;
 		}
 	}
