@@ -125,17 +125,17 @@ public class classQuadTree
         if (rec1.Width==0 || rec1.Height==0 || rec2.Width==0 || rec2.Height==0)
             return false;
         
-        // The comparisons are strict, so rectangles that only touch along an edge do not count as
-        // overlapping.
-        bool dis1 = rec1.Left > rec2.Left && rec1.Right < rec2.Right;
-        bool dis2 = rec1.Left < rec2.Left && rec1.Right > rec2.Right;
+        // The containment tests take equal edges, so identical rectangles and rectangles sharing
+        // an edge while overlapping count; rectangles that only touch along an edge do not.
+        bool dis1 = rec1.Left >= rec2.Left && rec1.Right <= rec2.Right;
+        bool dis2 = rec1.Left <= rec2.Left && rec1.Right >= rec2.Right;
         bool dis3 = rec1.Left < rec2.Left && rec1.Right > rec2.Left;
         bool dis4 = rec1.Left < rec2.Right && rec1.Right > rec2.Right;
 
         bool disX = dis1 || dis2 || dis3 || dis4;
 
-        bool dis5 = rec1.Top > rec2.Top && rec1.Bottom < rec2.Bottom;
-        bool dis6 = rec1.Top < rec2.Top && rec1.Bottom > rec2.Bottom;
+        bool dis5 = rec1.Top >= rec2.Top && rec1.Bottom <= rec2.Bottom;
+        bool dis6 = rec1.Top <= rec2.Top && rec1.Bottom >= rec2.Bottom;
         bool dis7 = rec1.Top < rec2.Top && rec1.Bottom > rec2.Top;
         bool dis8 = rec1.Top < rec2.Bottom && rec1.Bottom > rec2.Bottom;
 
