@@ -31,6 +31,19 @@ public class MathAndTreeTests
             }
     }
 
+    // Pictures N to 4N-1 are the first N turned by one, two and three quarter turns.
+    internal static void AssertQuarterTurns(Func<int, Bitmap> funImage, int n)
+    {
+        RotateFlipType[] eTurns = { RotateFlipType.Rotate270FlipNone, RotateFlipType.Rotate180FlipNone, RotateFlipType.Rotate90FlipNone };
+        for (int intQuadrant = 1; intQuadrant < 4; intQuadrant++)
+            for (int i = 0; i < n; i++)
+            {
+                Bitmap bmpExpected = new Bitmap(funImage(i));
+                bmpExpected.RotateFlip(eTurns[intQuadrant - 1]);
+                AssertSamePixels(bmpExpected, funImage(intQuadrant * n + i));
+            }
+    }
+
     [Fact]
     public void QuarterTurnMatchesRotate270OnTheDrawnPart()
     {

@@ -85,14 +85,7 @@ public class QuadTreeImagesAndFormTests
         Bitmap bmp = SpriteLibraryTests.Picture(6, 3, Color.Red);
         classGraphics.classRotatedImages cImages = new classGraphics.classRotatedImages("bar", bmp, 2);
         Assert.Equal(8, cImages.Images.Count);
-        RotateFlipType[] eTurns = { RotateFlipType.Rotate270FlipNone, RotateFlipType.Rotate180FlipNone, RotateFlipType.Rotate90FlipNone };
-        for (int intQuadrant = 1; intQuadrant < 4; intQuadrant++)
-            for (int i = 0; i < 2; i++)
-            {
-                Bitmap bmpExpected = new Bitmap(cImages.Images[i]);
-                bmpExpected.RotateFlip(eTurns[intQuadrant - 1]);
-                MathAndTreeTests.AssertSamePixels(bmpExpected, cImages.Images[intQuadrant * 2 + i]);
-            }
+        MathAndTreeTests.AssertQuarterTurns(i => cImages.Images[i], 2);
         Assert.Same(cImages.Images[2], cImages.Image(Math.PI / 2));
         Assert.Same(cImages.Images[7], cImages.Image(-Math.PI / 8));
 

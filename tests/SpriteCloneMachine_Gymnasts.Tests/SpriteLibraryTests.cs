@@ -70,6 +70,13 @@ public class SpriteLibraryTests
         return (Point)cData.cDrawData_current.cAT_LimbPositions.Search(strLimb);
     }
 
+    // Where the limb was drawn, from the Body's centre.
+    private static Point FromBody(classSpriteData cData, string strLimb)
+    {
+        Point ptBody = Position(cData, "Body"), pt = Position(cData, strLimb);
+        return new Point(pt.X - ptBody.X, pt.Y - ptBody.Y);
+    }
+
     [Fact]
     public void LimbNewHingesTheLimbAndRefusesANullPictureATakenNameAndAForeignMaster()
     {
@@ -206,24 +213,20 @@ public class SpriteLibraryTests
         classSpriteData cData = new classSpriteData();
 
         Bitmap bmp = Draw(cSprite, cData, 0);
-        Point ptBody = Position(cData, "Body"), ptArm = Position(cData, "Arm"), ptHand = Position(cData, "Hand");
-        Assert.Equal(new Point(10, 8), new Point(ptArm.X - ptBody.X, ptArm.Y - ptBody.Y));
-        Assert.Equal(new Point(10, 19), new Point(ptHand.X - ptBody.X, ptHand.Y - ptBody.Y));
+        Assert.Equal(new Point(10, 8), FromBody(cData, "Arm"));
+        Assert.Equal(new Point(10, 19), FromBody(cData, "Hand"));
         // From the Body's left edge to the Hand's right, from the Body's top to the Hand's bottom.
         Assert.Equal(new Size(25, 29), bmp.Size);
-        Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(ptBody.X, ptBody.Y).ToArgb());
-        Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(ptArm.X, ptArm.Y).ToArgb());
-        Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(ptHand.X, ptHand.Y).ToArgb());
+        foreach (KeyValuePair<string, Color> kvp in new Dictionary<string, Color> { { "Body", Color.Blue }, { "Arm", Color.Red }, { "Hand", Color.Green } })
+            Assert.Equal(kvp.Value.ToArgb(), bmp.GetPixel(Position(cData, kvp.Key).X, Position(cData, kvp.Key).Y).ToArgb());
 
         // A quarter turn of the Arm's hinge swings it and the Hand toward +X; a size factor scales.
         cFrame.getData("Arm").Angle = Math.PI / 2;
         Draw(cSprite, cData, 0);
-        ptBody = Position(cData, "Body"); ptHand = Position(cData, "Hand");
-        Assert.Equal(new Point(29, 0), new Point(ptHand.X - ptBody.X, ptHand.Y - ptBody.Y));
+        Assert.Equal(new Point(29, 0), FromBody(cData, "Hand"));
         cFrame.getData("Arm").Angle = 0;
         Draw(cSprite, cData, 0, 2);
-        ptBody = Position(cData, "Body"); ptHand = Position(cData, "Hand");
-        Assert.Equal(new Point(20, 38), new Point(ptHand.X - ptBody.X, ptHand.Y - ptBody.Y));
+        Assert.Equal(new Point(20, 38), FromBody(cData, "Hand"));
     }
 
     [Fact]
@@ -332,15 +335,7 @@ public class SpriteLibraryTests
     public void GetImageBuildsTheOtherQuadrantsByQuarterTurnsOfTheFirst()
     {
         classSprite_Limb cArm = Limb(Toy(), "Arm");
-        RotateFlipType[] eTurns = { RotateFlipType.Rotate270FlipNone, RotateFlipType.Rotate180FlipNone, RotateFlipType.Rotate90FlipNone };
-
-        for (int intQuadrant = 1; intQuadrant < 4; intQuadrant++)
-            for (int i = 0; i < N; i++)
-            {
-                Bitmap bmpExpected = new Bitmap(cArm.GetImage(i, 0));
-                bmpExpected.RotateFlip(eTurns[intQuadrant - 1]);
-                MathAndTreeTests.AssertSamePixels(bmpExpected, cArm.GetImage(intQuadrant * N + i, 0));
-            }
+        MathAndTreeTests.AssertQuarterTurns(i => cArm.GetImage(i, 0), N);
         Assert.Same(cArm.GetImage(N + 1, 0), cArm.GetImage(Math.PI / 2 + Math.PI / (2 * N), 0));
         Assert.Same(cArm.GetImage(3 * N, 0), cArm.GetImage(-Math.PI / 2));
     }
