@@ -158,6 +158,8 @@ namespace SpriteCloneMachine_Gymnasts {
 			ContextMenu = cmuContextMenu;
 
 			Activated += FormSpriteCloneMachine_Gymnasts_Activated;
+			// Being shown does the same, where activation comes later or never.
+			VisibleChanged += FormSpriteCloneMachine_Gymnasts_Activated;
 			// Started last so the first tick sees a fully built list and menu.
 			tmrAnimate.Enabled = true;
 		}
@@ -316,8 +318,8 @@ namespace SpriteCloneMachine_Gymnasts {
 			updateInfo();
 		}
 		private void FormSpriteCloneMachine_Gymnasts_Activated(object sender, EventArgs e) {
-			// Runs only on the first activation, so a size or position the user sets later is
-			// kept.
+			// Runs only on the first activation or showing, so a size or position the user sets
+			// later is kept.
 			if(bolInit) return;
 			bolInit = true;
 			Size = new Size(300, 170);

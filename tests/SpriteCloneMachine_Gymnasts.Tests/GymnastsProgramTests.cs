@@ -111,6 +111,9 @@ public class GymnastsProgramTests : IDisposable
         Assert.Equal(new[] { "Blue", "Red" }, formGymnast.classUniform.lstLeotard_Colors.Select(lst => lst[0].name_ColorOrSkintone).OrderBy(s => s));
         Assert.Equal(new[] { "Peach", "Tan" }, formGymnast.classUniform.lstSkintones.Select(lst => lst[0].name_ColorOrSkintone).OrderBy(s => s));
         Assert.Contains("Gymnasts : 2", Info(frm));
+        frm.Show();
+        Assert.Equal(new Rectangle(10, 10, 300, 170), frm.Bounds);
+        Assert.True(frm.TopMost);
 
         // Each picture's rotations are written beside it, and a later start reads them.
         string[] strRotFiles = Directory.GetFiles(strDir, "*.bmp").Select(s => Path.ChangeExtension(s, ".rot")).ToArray();
