@@ -118,6 +118,7 @@ public class GymnastsProgramTests : IDisposable
         // Each picture's rotations are written beside it, and a later start reads them.
         string[] strRotFiles = Directory.GetFiles(strDir, "*.bmp").Select(s => Path.ChangeExtension(s, ".rot")).ToArray();
         Assert.Equal(46, strRotFiles.Length);
+        Assert.All(strRotFiles, s => Assert.True(File.Exists(s), s));
         Dictionary<string, DateTime> dicWritten = strRotFiles.ToDictionary(s => s, s => File.GetLastWriteTimeUtc(s));
         Menu(frm, "Quit").PerformClick();
         Assert.True(frm.IsDisposed);
