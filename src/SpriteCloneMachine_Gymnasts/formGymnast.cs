@@ -713,6 +713,9 @@ namespace SpriteCloneMachine_Gymnasts
         }
         private void FormGymnast_MouseMove(object sender, MouseEventArgs e)
         {
+            // Mono sends a move from outside the window when its menu closes; that is no touch.
+            if (!this.ClientRectangle.Contains(e.Location))
+                return;
             // Quadrants are split at half the window size, so a point exactly on the midline
             // counts as left or top.
             if (e.X > this.Width / 2)

@@ -236,6 +236,11 @@ public class GymnastsProgramTests : IDisposable
             AnimateUntil(frm, () => frmGymnast.FSM == formGymnast.enuGymast_FSM.frolicking);
             Assert.True(bolLeftHalf ? frmGymnast.cData.pt.X > intX : frmGymnast.cData.pt.X < intX);
         }
+
+        // A move from outside the window, as Mono sends when its menu closes, is no touch.
+        Menu(frmGymnast, "Sub Gymnasts").PerformClick();
+        Raise(frmGymnast, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, frmGymnast.Width + 100, 37, 0));
+        Assert.Equal(formGymnast.enuGymast_FSM.wrap_it_up, frmGymnast.FSM);
     }
 
     [Fact]
