@@ -322,8 +322,9 @@ public class classGraphics
 
             }
             System.Drawing.Size sizBig = new System.Drawing.Size(0, 0);
-            sizBig.Width = intXMax - intXMin;
-            sizBig.Height = intYMax - intYMin;
+            // The corners are the first and last pixels, both included.
+            sizBig.Width = intXMax - intXMin + 1;
+            sizBig.Height = intYMax - intYMin + 1;
             Bitmap bmpBig = new Bitmap(sizBig.Width, sizBig.Height);
             Point ptBmpBigCenter = new Point(sizBig.Width / 2, sizBig.Height / 2);
             Color clrPutInBig = Color.LimeGreen;

@@ -45,8 +45,19 @@ public class MathAndTreeTests
     }
 
     [Fact]
-    public void QuarterTurnMatchesRotate270OnTheDrawnPart()
+    public void TurnByZeroKeepsAPictureWholeAndAQuarterTurnMatchesRotate270()
     {
+        // A cross drawn up to all four edges comes back the same size and pixels.
+        Bitmap bmpCross = new Bitmap(20, 10);
+        using (Graphics g = Graphics.FromImage(bmpCross))
+        {
+            g.Clear(Color.White);
+            g.FillRectangle(Brushes.Red, 8, 0, 4, 10);
+            g.FillRectangle(Brushes.Blue, 0, 3, 20, 4);
+        }
+        bmpCross.MakeTransparent(Color.White);
+        AssertSamePixels(bmpCross, new classMath3.classRotateImage().rotateImage(bmpCross, 0));
+
         // An L shape on white, so that both the direction of the turn and the crop show.
         Bitmap bmp = new Bitmap(12, 9);
         using (Graphics g = Graphics.FromImage(bmp))
