@@ -44,29 +44,29 @@ public class MathAndTreeTests
             }
     }
 
+    // A red and a blue rectangle on white, the white made transparent.
+    static Bitmap RedAndBlueOnClear(Size siz, Rectangle rctRed, Rectangle rctBlue)
+    {
+        Bitmap bmp = new Bitmap(siz.Width, siz.Height);
+        using (Graphics g = Graphics.FromImage(bmp))
+        {
+            g.Clear(Color.White);
+            g.FillRectangle(Brushes.Red, rctRed);
+            g.FillRectangle(Brushes.Blue, rctBlue);
+        }
+        bmp.MakeTransparent(Color.White);
+        return bmp;
+    }
+
     [Fact]
     public void TurnByZeroKeepsAPictureWholeAndAQuarterTurnMatchesRotate270()
     {
         // A cross drawn up to all four edges comes back the same size and pixels.
-        Bitmap bmpCross = new Bitmap(20, 10);
-        using (Graphics g = Graphics.FromImage(bmpCross))
-        {
-            g.Clear(Color.White);
-            g.FillRectangle(Brushes.Red, 8, 0, 4, 10);
-            g.FillRectangle(Brushes.Blue, 0, 3, 20, 4);
-        }
-        bmpCross.MakeTransparent(Color.White);
+        Bitmap bmpCross = RedAndBlueOnClear(new Size(20, 10), new Rectangle(8, 0, 4, 10), new Rectangle(0, 3, 20, 4));
         AssertSamePixels(bmpCross, new classMath3.classRotateImage().rotateImage(bmpCross, 0));
 
         // An L shape on white, so that both the direction of the turn and the crop show.
-        Bitmap bmp = new Bitmap(12, 9);
-        using (Graphics g = Graphics.FromImage(bmp))
-        {
-            g.Clear(Color.White);
-            g.FillRectangle(Brushes.Red, 2, 2, 4, 5);
-            g.FillRectangle(Brushes.Blue, 6, 5, 3, 2);
-        }
-        bmp.MakeTransparent(Color.White);
+        Bitmap bmp = RedAndBlueOnClear(new Size(12, 9), new Rectangle(2, 2, 4, 5), new Rectangle(6, 5, 3, 2));
         Bitmap bmpExpected = DrawnPart(bmp);
         bmpExpected.RotateFlip(RotateFlipType.Rotate270FlipNone);
 
