@@ -252,10 +252,9 @@ namespace SpriteCloneMachine_Gymnasts
                         for (int j = 0; j < lstSearchFor.Count && lstFound.Count < (int)enuGymnast_Hair._numLimbs_Hair; j++)
                         {
                             classRotatedImage data1 = lstSearchFor[j];
-                            // This tests against strTargets, not strWorkCopy, so a repeated hair
-                            // limb still counts again and can fill lstFound without the other
-                            // limb.
-                            if (strTargets.Contains(data1.cLimb.Name))
+                            // This tests against strWorkCopy, so a hair limb already found
+                            // (another of its variants) does not count again.
+                            if (strWorkCopy.Contains(data1.cLimb.Name))
                             {
                                 //found one
                                 lstFound.Add(data1);
@@ -306,7 +305,9 @@ namespace SpriteCloneMachine_Gymnasts
                         for (int j = 0; j < lstSearchFor.Count && lstFound.Count < (int)enuGymnast_Leotard._numLimbs_Leotard; j++)
                         {
                             classRotatedImage data1 = lstSearchFor[j];
-                            if (strTargets.Contains(data1.cLimb.Name))
+                            // A leotard limb already found (another of its variants) does not
+                            // count again.
+                            if (strWorkCopy.Contains(data1.cLimb.Name))
                             {
                                 //found one
                                 lstFound.Add(data1);
@@ -536,6 +537,8 @@ namespace SpriteCloneMachine_Gymnasts
                 FileStream fs = new FileStream(strFilename + ".rot", FileMode.Open);
                 BinaryFormatter formatter = new BinaryFormatter();
                 classRotatedImage cRotImage = new classRotatedImage();
+                // The loaded data keeps its file name, so it can be loaded again from it.
+                cRotImage.strFilename = strFilename;
                 int cntImages = formSpriteCloneMachine_Gymnasts.cSprite.NumImagesPerQuadrant;
                 cRotImage.name_ColorOrSkintone = (string)formatter.Deserialize(fs);
                 string strLimbName = (string)formatter.Deserialize(fs);
@@ -630,7 +633,8 @@ namespace SpriteCloneMachine_Gymnasts
         #endregion
 
         #region Debug
-        string strDebug_Traverse = @"c:\debug\TraverseTree_ByLimb.txt";
+        // In the temporary folder, which every machine has.
+        string strDebug_Traverse = Path.Combine(Path.GetTempPath(), "TraverseTree_ByLimb.txt");
         #endregion//Debug
 
         #region Constructors

@@ -120,12 +120,47 @@ public class GymnastsProgramTests : IDisposable
         Assert.Equal(46, strRotFiles.Length);
         Assert.All(strRotFiles, s => Assert.True(File.Exists(s), s));
         Dictionary<string, DateTime> dicWritten = strRotFiles.ToDictionary(s => s, s => File.GetLastWriteTimeUtc(s));
+        // What is read from a .rot file carries its name, so it can be read again from it.
+        formGymnast.classUniform.classRotatedImage data = formGymnast.classUniform.RotImage_Load(Path.Combine(strDir, "Hair_Brown"));
+        Assert.Equal("Hair", formGymnast.classUniform.RotImage_Load(data.strFilename).cLimb.Name);
         Menu(frm, "Quit").PerformClick();
         Assert.True(frm.IsDisposed);
 
         frm = Start();
         Assert.Equal(2, frm.lstGymnasts.Count);
         Assert.All(strRotFiles, s => Assert.Equal(dicWritten[s], File.GetLastWriteTimeUtc(s)));
+    }
+
+    private static List<formGymnast.classUniform.classRotatedImage> Images(params string[] strLimbs)
+    {
+        return strLimbs.Select(strLimb => new formGymnast.classUniform.classRotatedImage { cLimb = (SpriteEditor_2017.classSprite_Limb)formSpriteCloneMachine_Gymnasts.cSprite.cAT_Limbs.Search(strLimb) }).ToList();
+    }
+
+    [Fact]
+    public void AColourIsTakenForHairOrLeotardOnlyWithEachOfItsLimbsWhateverTheirVariants()
+    {
+        Start();
+        FieldInfo fldByColour = typeof(formGymnast.classUniform).GetField("cAT_SourceBy_Color", BindingFlags.NonPublic | BindingFlags.Static);
+        object oKept = fldByColour.GetValue(null);
+        try
+        {
+            // Two pictures of the hair and of the torso's top, as two variants give.
+            classAlphaNumTree cByColour = new classAlphaNumTree();
+            object o = Images("Hair", "Hair", "Ponytail");
+            cByColour.Insert(ref o, "Brown");
+            o = Images("TorsoTop", "TorsoTop", "ArmLeft", "TorsoBottom", "ArmRight");
+            cByColour.Insert(ref o, "Red");
+            fldByColour.SetValue(null, cByColour);
+            foreach (string strCollate in new[] { "collateHair", "collateLeotard" })
+                typeof(formGymnast.classUniform).GetMethod(strCollate, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+            Assert.Equal(new[] { "Hair", "Ponytail" }, formGymnast.classUniform.lstHair_Colors.Single().Select(d => d.cLimb.Name));
+            Assert.Equal(new[] { "TorsoTop", "ArmLeft", "TorsoBottom", "ArmRight" }, formGymnast.classUniform.lstLeotard_Colors.Single().Select(d => d.cLimb.Name));
+        }
+        finally
+        {
+            fldByColour.SetValue(null, oKept);
+        }
     }
 
     [Fact]
