@@ -346,9 +346,8 @@ namespace SpriteEditor_2017
         {
             intDebugIndent = 1; debug("Begin Recursion");
             debug("before cLimb.Name");
-            // The limb name is written without FormatString, unlike the hinge's master name just
-            // after it.
-            formatter.Serialize(fs, cLimb.Name);
+            // The limb name goes through FormatString, as the names that refer to it do.
+            formatter.Serialize(fs, FormatString(cLimb.Name));
             debug("after cLimb.Name " + cLimb.Name);
 
 
@@ -671,9 +670,8 @@ namespace SpriteEditor_2017
 
 
                         intDebugIndent = 1;
-                        // A failure inside one animation is caught here. That animation is still
-                        // added, holding whatever frames it had read so far, and the outer loop
-                        // goes on reading from the stream where it stopped.
+                        // A failure inside one animation is written to the debug output here and
+                        // passed on, since the rest of the stream can no longer be read in step.
                         try
                         {
                             debug("Before numFrames");
@@ -793,6 +791,7 @@ namespace SpriteEditor_2017
                         strDebugFilename = "rtf_Load";
                         eDebugOutput = enuDebugOutput.none;
                         debugSave();
+                        throw;
                     }
                         object objAni = (object)cAnimation;
                         cSprite.cAT_Animations.Insert(ref objAni, cAnimation.Name); 

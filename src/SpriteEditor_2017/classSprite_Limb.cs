@@ -57,6 +57,9 @@ namespace SpriteEditor_2017
             cLimbImages.bmpImages = new Bitmap[cSprite.NumImagesPerQuadrant * 4];
             cLimbImages.bmpImages[0] = bmp;
             lstImages.Add(cLimbImages);
+            // The default list is found by its name too, as ListImages_Add's lists are.
+            object objCLimbImages = cLimbImages;
+            cAT_LimbImages.Insert(ref objCLimbImages, cLimbImages.Name);
 
             // Fill rest of first quadrant.
             GenerateFirstQuadrantImages();
@@ -77,6 +80,9 @@ namespace SpriteEditor_2017
             // Create the image list.
             classSprite_Limb_Images cLimbImages = new classSprite_Limb_Images();
             lstImages.Add(cLimbImages);
+            // The default list is found by its name too, as ListImages_Add's lists are.
+            object objCLimbImages = cLimbImages;
+            cAT_LimbImages.Insert(ref objCLimbImages, cLimbImages.Name);
 
             // Create the array.
             lstImages[intImageList_Index].bmpImages = new Bitmap[((cSprite != null) ? cSprite.NumImagesPerQuadrant : 32) * 4];

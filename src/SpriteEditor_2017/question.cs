@@ -403,7 +403,8 @@ namespace SpriteEditor_2017
                 }
             }
 
-            for (int index = 0; index < cLimb_Delete.Hinge.Limb_Master.lstHinge_Slaves.Count; index++)
+            // The master limb has no hinge, so there is no master to unhook it from.
+            for (int index = 0; cLimb_Delete.Hinge != null && index < cLimb_Delete.Hinge.Limb_Master.lstHinge_Slaves.Count; index++)
             {
                 if (cLimb_Delete.Hinge.Limb_Master.lstHinge_Slaves[index].Limb_Slave == cLimb_Delete)
                 {
@@ -601,139 +602,140 @@ namespace SpriteEditor_2017
         public Bitmap draw_Animation_Frame(ref classSpriteData cSpriteData)
         {
             // Binary semaphore created with count 0 and released once in the constructor, so only
-            // one frame render runs at a time per sprite; every exit path must release it or the
-            // next call blocks forever.
+            // one frame render runs at a time per sprite; the finally releases it on every exit,
+            // a return or an exception, or the next call would block forever.
             semDrawAnimation_Frame.WaitOne();
-
-            if (cSpriteData.cAnimationData.cAnimation == null) cSpriteData.cAnimationData.cAnimation = cSpriteData.cAnimationData.cSprite.lstAnimations[0];
-            classAnimation cAnimation = cSpriteData.cAnimationData.cAnimation;
-
-            // This early return does not release the semaphore, so reaching it leaves later calls
-            // waiting.
-            if (cAnimation == null) return new System.Drawing.Bitmap(20, 20);
-
-            if (cSpriteData.cAnimationData.intFrameIndex >= cAnimation.lstFrames.Count) cSpriteData.cAnimationData.intFrameIndex = 0;
-            classAnimation_Frame cFrame = cSpriteData.cAnimationData.cAnimation.lstFrames[cSpriteData.cAnimationData.intFrameIndex];
-
-            if (cSpriteData.cAnimationData.dblDrawSizeFactor <= 0) cSpriteData.cAnimationData.dblDrawSizeFactor = 1;
-            DrawSizeFactor = cSpriteData.cAnimationData.dblDrawSizeFactor;
-            cLimb_Master.DrawAngle = cSpriteData.cAnimationData.dblDrawAngle;
-
-            if (cAnimation == null || cFrame == null)
+            try
             {
-                semDrawAnimation_Frame.Release();
-                return null;
-            }
+                if (cSpriteData.cAnimationData.cAnimation == null) cSpriteData.cAnimationData.cAnimation = cSpriteData.cAnimationData.cSprite.lstAnimations[0];
+                classAnimation cAnimation = cSpriteData.cAnimationData.cAnimation;
 
-            Bitmap bmp = null;
+                if (cAnimation == null) return new System.Drawing.Bitmap(20, 20);
 
-            Size size = new Size();
+                if (cSpriteData.cAnimationData.intFrameIndex >= cAnimation.lstFrames.Count) cSpriteData.cAnimationData.intFrameIndex = 0;
+                classAnimation_Frame cFrame = cSpriteData.cAnimationData.cAnimation.lstFrames[cSpriteData.cAnimationData.intFrameIndex];
 
-            setFrameAnimationVariables(ref cAnimation, ref cFrame);
-            // The cached bitmap is reused only when the master draw angle, the size factor and the
-            // per-limb image index string all equal the values stored by the last render of this
-            // frame; the string is built in setFrameAnimationVariables, so that call must come
-            // first.
-            if (UseRamCache && cFrame.cCache.DrawAngle == cLimb_Master.DrawAngle && cFrame.cCache.DrawSizeFactor == DrawSizeFactor && string.Compare(cFrame.cCache.strLimbDrawIndex, cFrame.strLimbDrawIndex_CacheTest) == 0)
-            {
-                // Shifts current draw data to old before restoring the cached copy, matching what
-                // setSpriteDataInfo does on a fresh render, so the transition in setSpriteData_PT
-                // still sees the previous frame.
-                cSpriteData.moveData();
+                if (cSpriteData.cAnimationData.dblDrawSizeFactor <= 0) cSpriteData.cAnimationData.dblDrawSizeFactor = 1;
+                DrawSizeFactor = cSpriteData.cAnimationData.dblDrawSizeFactor;
+                cLimb_Master.DrawAngle = cSpriteData.cAnimationData.dblDrawAngle;
 
-                cSpriteData.cDrawData_current = cFrame.cCache.cDrawData.Copy();
-                bmp = cFrame.cCache.bmp;
-            }
-            else
-            {
-                // Bounds start at the origin and only grow in setDrawPoints, so the bitmap always
-                // covers point (0,0) even when every limb lies to one side.
-                cFrame.resetTLBR();
-                // The pre-pass must run before setDrawPoints, which skips placing any limb not
-                // flagged here.
-                setDrawPoints_PrePass(ref cFrame.lstDrawSequence);
-                setDrawPoints(ref cLimb_Master, ref cAnimation, ref cFrame);
-
-                size = new Size(cFrame.ptBR.X - cFrame.ptTL.X, cFrame.ptBR.Y - cFrame.ptTL.Y);
-                Point ptCenter = new Point(size.Width / 2, size.Height / 2);
-
-                // A frame with no placed limbs gives a zero-sized box; the master limb's own image
-                // is used instead and the bounds are set to its size.
-                if (size.Width > 0 && size.Height > 0)
+                if (cAnimation == null || cFrame == null)
                 {
-                    bmp = new Bitmap(size.Width, size.Height);
-                    using (Graphics g = Graphics.FromImage(bmp))
-                    {
-                        for (int index = 0; index < cFrame.lstDrawSequence.Count; index++)
-                        {
-                            classSprite_Limb limb = cFrame.lstDrawSequence[index];
-                            if (limb == null || limb.Hinge == null)
-                            {
-                                // A null entry or a limb without a hinge ends drawing; entries
-                                // after it, such as the do-not-draw marker, are never painted.
-                                break;
-                            }
-                            // Converts the limb centre to bitmap coordinates by subtracting the
-                            // frame's top-left and half the scaled image. For example, centre X
-                            // 50, ptTL.X -30, width 20, factor 1.5 gives 50 + 30 - 15 = 65.
-                            Point ptD = new Point((int)(limb.ptDrawCenter.X - cFrame.ptTL.X - (limb.bmpDraw.Width * DrawSizeFactor) / 2), (int)(limb.ptDrawCenter.Y - cFrame.ptTL.Y - (limb.bmpDraw.Height * DrawSizeFactor) / 2));
-                            Rectangle rSource = new System.Drawing.Rectangle(classGraphics.ptZero, limb.bmpDraw.Size);
-                            Rectangle rDest = new System.Drawing.Rectangle(ptD, new Size((int)(limb.bmpDraw.Width * DrawSizeFactor), (int)(limb.bmpDraw.Height * DrawSizeFactor)));
-                            g.DrawImage(limb.bmpDraw, rDest, rSource, GraphicsUnit.Pixel);
-                        }
-                    }
+                    return null;
+                }
+
+                Bitmap bmp = null;
+
+                Size size = new Size();
+
+                setFrameAnimationVariables(ref cAnimation, ref cFrame);
+                // The cached bitmap is reused only when the master draw angle, the size factor and the
+                // per-limb image index string all equal the values stored by the last render of this
+                // frame; the string is built in setFrameAnimationVariables, so that call must come
+                // first.
+                if (UseRamCache && cFrame.cCache.DrawAngle == cLimb_Master.DrawAngle && cFrame.cCache.DrawSizeFactor == DrawSizeFactor && string.Compare(cFrame.cCache.strLimbDrawIndex, cFrame.strLimbDrawIndex_CacheTest) == 0)
+                {
+                    // Shifts current draw data to old before restoring the cached copy, matching what
+                    // setSpriteDataInfo does on a fresh render, so the transition in setSpriteData_PT
+                    // still sees the previous frame.
+                    cSpriteData.moveData();
+
+                    cSpriteData.cDrawData_current = cFrame.cCache.cDrawData.Copy();
+                    bmp = cFrame.cCache.bmp;
                 }
                 else
                 {
-                    bmp = new Bitmap(cLimb_Master.bmpDraw, cLimb_Master.bmpDraw.Size);
-                    cFrame.ptTL = classGraphics.ptZero;
-                    cFrame.ptBR = new Point(bmp.Width, bmp.Height);
-                }
+                    // Bounds start at the origin and only grow in setDrawPoints, so the bitmap always
+                    // covers point (0,0) even when every limb lies to one side.
+                    cFrame.resetTLBR();
+                    // The pre-pass must run before setDrawPoints, which skips placing any limb not
+                    // flagged here.
+                    setDrawPoints_PrePass(ref cFrame.lstDrawSequence);
+                    setDrawPoints(ref cLimb_Master, ref cAnimation, ref cFrame);
 
-                if (cFrame.Limb_DrawRelativeTo == null) cFrame.Limb_DrawRelativeTo = cLimb_Master;
+                    size = new Size(cFrame.ptBR.X - cFrame.ptTL.X, cFrame.ptBR.Y - cFrame.ptTL.Y);
+                    Point ptCenter = new Point(size.Width / 2, size.Height / 2);
 
-                if (cFrame.Vertical_Mirror)
-                {
-                    // Mirrors the bounds vertically around zero. For example, ptTL.Y -30 with
-                    // height 100 becomes 30 - 100 = -70, and ptBR.Y becomes 30.
-                    cFrame.ptTL.Y = -cFrame.ptTL.Y - bmp.Height;
-                    cFrame.ptBR.Y = bmp.Height + cFrame.ptTL.Y;
-                    // A 180 degree turn with a horizontal flip equals a vertical flip.
-                    bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
-                    // Limb centres are negated to match the mirrored bitmap, so setSpriteDataInfo
-                    // records mirrored positions.
-                    for (int index = 0; index < lstLimbs.Count; index++)
+                    // A frame with no placed limbs gives a zero-sized box; the master limb's own image
+                    // is used instead and the bounds are set to its size.
+                    if (size.Width > 0 && size.Height > 0)
                     {
-                        lstLimbs[index].ptDrawCenter_Y *= -1;
+                        bmp = new Bitmap(size.Width, size.Height);
+                        using (Graphics g = Graphics.FromImage(bmp))
+                        {
+                            for (int index = 0; index < cFrame.lstDrawSequence.Count; index++)
+                            {
+                                classSprite_Limb limb = cFrame.lstDrawSequence[index];
+                                if (limb == null || limb.Hinge == null)
+                                {
+                                    // A null entry or a limb without a hinge ends drawing; entries
+                                    // after it, such as the do-not-draw marker, are never painted.
+                                    break;
+                                }
+                                // Converts the limb centre to bitmap coordinates by subtracting the
+                                // frame's top-left and half the scaled image. For example, centre X
+                                // 50, ptTL.X -30, width 20, factor 1.5 gives 50 + 30 - 15 = 65.
+                                Point ptD = new Point((int)(limb.ptDrawCenter.X - cFrame.ptTL.X - (limb.bmpDraw.Width * DrawSizeFactor) / 2), (int)(limb.ptDrawCenter.Y - cFrame.ptTL.Y - (limb.bmpDraw.Height * DrawSizeFactor) / 2));
+                                Rectangle rSource = new System.Drawing.Rectangle(classGraphics.ptZero, limb.bmpDraw.Size);
+                                Rectangle rDest = new System.Drawing.Rectangle(ptD, new Size((int)(limb.bmpDraw.Width * DrawSizeFactor), (int)(limb.bmpDraw.Height * DrawSizeFactor)));
+                                g.DrawImage(limb.bmpDraw, rDest, rSource, GraphicsUnit.Pixel);
+                            }
+                        }
                     }
-                }
-                if (cFrame.Horizontal_Mirror)
-                {
-                    cFrame.ptTL.X = -cFrame.ptTL.X - bmp.Width;
-                    cFrame.ptBR.X = bmp.Width + cFrame.ptTL.X;
-                    bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);
-                    for (int index = 0; index < lstLimbs.Count; index++)
+                    else
                     {
-                        classSprite_Limb limb = lstLimbs[index];
-                        limb.ptDrawCenter_X *= -1;
+                        bmp = new Bitmap(cLimb_Master.bmpDraw, cLimb_Master.bmpDraw.Size);
+                        cFrame.ptTL = classGraphics.ptZero;
+                        cFrame.ptBR = new Point(bmp.Width, bmp.Height);
                     }
+
+                    if (cFrame.Limb_DrawRelativeTo == null) cFrame.Limb_DrawRelativeTo = cLimb_Master;
+
+                    if (cFrame.Vertical_Mirror)
+                    {
+                        // Mirrors the bounds vertically around zero. For example, ptTL.Y -30 with
+                        // height 100 becomes 30 - 100 = -70, and ptBR.Y becomes 30.
+                        cFrame.ptTL.Y = -cFrame.ptTL.Y - bmp.Height;
+                        cFrame.ptBR.Y = bmp.Height + cFrame.ptTL.Y;
+                        // A 180 degree turn with a horizontal flip equals a vertical flip.
+                        bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        // Limb centres are negated to match the mirrored bitmap, so setSpriteDataInfo
+                        // records mirrored positions.
+                        for (int index = 0; index < lstLimbs.Count; index++)
+                        {
+                            lstLimbs[index].ptDrawCenter_Y *= -1;
+                        }
+                    }
+                    if (cFrame.Horizontal_Mirror)
+                    {
+                        cFrame.ptTL.X = -cFrame.ptTL.X - bmp.Width;
+                        cFrame.ptBR.X = bmp.Width + cFrame.ptTL.X;
+                        bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                        for (int index = 0; index < lstLimbs.Count; index++)
+                        {
+                            classSprite_Limb limb = lstLimbs[index];
+                            limb.ptDrawCenter_X *= -1;
+                        }
+                    }
+                    setSpriteDataInfo(ref cSpriteData, ref cFrame, ref bmp);
                 }
-                setSpriteDataInfo(ref cSpriteData, ref cFrame, ref bmp);
+                // This runs on both cached and fresh renders so the sprite position keeps advancing by
+                // the transition between frames.
+                setSpriteData_PT(ref cSpriteData, ref cFrame, ref bmp);
+
+                // Caches the frame state even when a cached bitmap was reused, so the cache always
+                // reflects the latest draw parameters.
+                cFrame.cCache.strLimbDrawIndex = cFrame.strLimbDrawIndex_CacheTest;
+                cFrame.cCache.DrawAngle = cLimb_Master.DrawAngle;
+                cFrame.cCache.DrawSizeFactor = DrawSizeFactor;
+                cFrame.cCache.cDrawData = cSpriteData.cDrawData_current.Copy();
+                cFrame.cCache.bmp = bmp;
+                return bmp;
             }
-            // This runs on both cached and fresh renders so the sprite position keeps advancing by
-            // the transition between frames.
-            setSpriteData_PT(ref cSpriteData, ref cFrame, ref bmp);
-
-            // Caches the frame state even when a cached bitmap was reused, so the cache always
-            // reflects the latest draw parameters.
-            cFrame.cCache.strLimbDrawIndex = cFrame.strLimbDrawIndex_CacheTest;
-            cFrame.cCache.DrawAngle = cLimb_Master.DrawAngle;
-            cFrame.cCache.DrawSizeFactor = DrawSizeFactor;
-            cFrame.cCache.cDrawData = cSpriteData.cDrawData_current.Copy();
-            cFrame.cCache.bmp = bmp;
-
-            semDrawAnimation_Frame.Release();
-            return bmp;
+            finally
+            {
+                semDrawAnimation_Frame.Release();
+            }
         }
 
         public void setSpriteData_PT(ref classSpriteData cSpriteData, ref classAnimation_Frame cFrame, ref Bitmap bmp)

@@ -120,6 +120,11 @@ public class SpriteLibraryTests
         // A name no list has keeps the index.
         data.ImageList_Name = "Closed";
         Assert.Equal(1, data.ImageList_Index);
+
+        // The list a limb is made with is found by its name too.
+        Bitmap[] bmps = new Bitmap[4 * N];
+        cArm.Image_SetNew(bmps, classSprite_Limb.conDefaultLimbImageName);
+        Assert.Same(bmps, cArm.lstImages[0].bmpImages);
     }
 
     [Fact]
@@ -157,6 +162,11 @@ public class SpriteLibraryTests
             Assert.Equal(new[] { "Body", "-do-not-draw-" }, Names(frame.lstDrawSequence));
             Assert.Equal(new[] { "Body", "-do-not-draw-" }, Names(frame.lstData.Select(d => d.Limb)));
         });
+
+        // Deleting the master limb deletes all below it and keeps the master.
+        cSprite.Limb_Delete("Toy_MasterLimb");
+        Assert.Equal(new[] { "Toy_MasterLimb" }, Names(cSprite.lstLimbs));
+        Assert.Null(Limb(cSprite, "Body"));
     }
 
     [Fact]
@@ -257,6 +267,22 @@ public class SpriteLibraryTests
         Limb(cSprite, "Arm").ListImages_Add("Open", Picture(4, 12, Color.Orange));
         cFrame.getData("Arm").ImageList_Name = "Open";
         Assert.NotSame(bmpBig, Draw(cSprite, cData, 0, 2));
+    }
+
+    [Fact]
+    public void ADrawThatFailsLetsTheNextDrawRun()
+    {
+        classSprite cSprite = Toy();
+        classAnimation cEmpty = cSprite.Animation_New("Empty");
+        cEmpty.Frame_Sub(0);
+        classSpriteData cData = new classSpriteData();
+        cData.cAnimationData.cAnimation = cEmpty;
+        Assert.Throws<ArgumentOutOfRangeException>(() => Draw(cSprite, cData, 0));
+
+        cData.cAnimationData.cAnimation = (classAnimation)cSprite.cAT_Animations.Search("Wave");
+        System.Threading.Tasks.Task<Bitmap> task = System.Threading.Tasks.Task.Run(() => Draw(cSprite, cData, 0));
+        Assert.True(task.Wait(10000), "the next draw still waits");
+        Assert.Equal(new Size(25, 29), task.Result.Size);
     }
 
     [Fact]
