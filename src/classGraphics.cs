@@ -124,7 +124,7 @@ public class classGraphics
             do
             {
                 i++;
-                strFile = strBaseFilename + i.ToString("00000.rif");
+                strFile = strBaseFilename + i.ToString("00000") + ".rif";
             } while (System.IO.File.Exists(System.IO.Path.Combine(strStoragePath, strFile)));
             return strFile;
         }
@@ -160,6 +160,8 @@ public class classGraphics
             for (int i = 0; i < NumImagesPerQuadrant; i++)
             {
                 Bitmap bitmap = readBitmap(bin);
+                // A slot saved empty stays empty, in all four quadrants.
+                if (bitmap == null) continue;
                 newImages2[i] = new Bitmap(bitmap);
                 bitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 newImages2[i + 3 * NumImagesPerQuadrant] = new Bitmap(bitmap);
@@ -267,6 +269,7 @@ public class classGraphics
                 bitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 //rotate the image once more to make sure a 360
                 //degree rotation will equal the original image
+                bitmap.Dispose();
             }
             List<Bitmap> newImages2 = new List<Bitmap>(newImages);
             return newImages2;
@@ -363,6 +366,7 @@ public class classGraphics
                                 if (clrInBig.R != clrTransparent.R || clrInBig.G != clrTransparent.G || clrInBig.B != clrTransparent.B)
                                 {
                                     bmpBig.SetPixel(pt.X, pt.Y, clrInBig);
+                                    blnHasDataInMe = true;
 
                                     if (pt.X < ptStart.X)
                                         ptStart.X = pt.X;
@@ -379,6 +383,8 @@ public class classGraphics
                 }
             }
 
+            // A picture of nothing but the transparent colour leaves one transparent pixel.
+            if (!blnHasDataInMe) ptStart = ptEnd;
             // The box from ptStart to ptEnd holds both end rows and columns.
             System.Drawing.Size sizFinal = new Size(ptEnd.X - ptStart.X + 1, ptEnd.Y - ptStart.Y + 1);
             Bitmap bmpFinal = new Bitmap(sizFinal.Width, sizFinal.Height);
@@ -393,6 +399,7 @@ public class classGraphics
             {
                 gg.DrawImage(bmpBig, rctPaste, rctTite, GraphicsUnit.Pixel);
             }
+            bmpBig.Dispose();
             return bmpFinal;
         }
         #endregion

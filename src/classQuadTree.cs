@@ -11,7 +11,7 @@ public class classQuadTree
     public RectangleF Range { get { return cQuad.rec; } }
     /// <summary>
     /// The count starts at 0 and the constructor releases it once, so at most one caller at a time
-    /// is inside Insert or Search(RectangleF).
+    /// is inside Insert, Search(RectangleF), Clear or TraverseQuadTree.
     /// </summary>
     private Semaphore semQuadTreeBusy = new Semaphore(0, 1);
 
@@ -32,7 +32,9 @@ public class classQuadTree
 
     public void Clear()
     {
+        SemSet();
         this.cQuad.Clear();
+        semRelease();
     }
 
     public bool Insert(PointF ptf, ref object data)
@@ -98,8 +100,10 @@ public class classQuadTree
     {
         List<classQuadTreeData> lstRetVal = new List<classQuadTreeData>();
 
+        SemSet();
         if(this.cQuad!=null)
             cQuad.TraverseQuadTree(ref lstRetVal);
+        semRelease();
 
         var result = lstRetVal.OrderBy(num => num, new Compare_Alphabetical());
 
@@ -120,13 +124,10 @@ public class classQuadTree
     
     public static bool RectanglesIntersect(RectangleF rec1, RectangleF rec2)
     {
-        // A zero-sized search area matches no quarter, so with both search variances at 0 only
-        // data in an undivided root can be found.
-        if (rec1.Width==0 || rec1.Height==0 || rec2.Width==0 || rec2.Height==0)
-            return false;
-        
         // The containment tests take equal edges, so identical rectangles and rectangles sharing
-        // an edge while overlapping count; rectangles that only touch along an edge do not.
+        // an edge while overlapping count; rectangles that only touch along an edge do not. A
+        // zero-sized area, such as a point search with both variances at 0, counts where it lies
+        // inside the other or on its edge.
         bool dis1 = rec1.Left >= rec2.Left && rec1.Right <= rec2.Right;
         bool dis2 = rec1.Left <= rec2.Left && rec1.Right >= rec2.Right;
         bool dis3 = rec1.Left < rec2.Left && rec1.Right > rec2.Left;

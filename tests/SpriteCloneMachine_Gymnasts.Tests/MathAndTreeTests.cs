@@ -73,6 +73,11 @@ public class MathAndTreeTests
         Bitmap bmpTurned = new classMath3.classRotateImage().rotateImage(bmp, Math.PI / 2);
 
         AssertSamePixels(bmpExpected, DrawnPart(bmpTurned));
+
+        // A picture of nothing but its background turns into one transparent pixel.
+        Bitmap bmpBlank = new classMath3.classRotateImage().rotateImage(RedAndBlueOnClear(new Size(6, 4), Rectangle.Empty, Rectangle.Empty), 0.3);
+        Assert.Equal(new Size(1, 1), bmpBlank.Size);
+        Assert.Equal(0, bmpBlank.GetPixel(0, 0).A);
     }
 
     [Fact]

@@ -57,6 +57,9 @@ public class QuadTreeImagesAndFormTests
         Assert.Equal("c,d", Found(cTree.Search(new RectangleF(20, 50, 60, 30))));
         // The whole range holds every quarter, each sharing edges with it.
         Assert.Equal("a,b,c,d", Found(cTree.Search(cTree.Range)));
+        // With both variances at 0 a point finds what lies exactly there.
+        cTree.SearchVariance_X = cTree.SearchVariance_Y = 0;
+        Assert.Equal("c", Found(cTree.Search(new PointF(70, 60))));
     }
 
     [Fact]
@@ -69,7 +72,7 @@ public class QuadTreeImagesAndFormTests
         Assert.False(classQuadTree.RectanglesIntersect(rec, new RectangleF(50, 0, 50, 40)));
         Assert.False(classQuadTree.RectanglesIntersect(rec, new RectangleF(0, 40, 50, 40)));
         Assert.False(classQuadTree.RectanglesIntersect(rec, new RectangleF(60, 50, 5, 5)));
-        Assert.False(classQuadTree.RectanglesIntersect(rec, new RectangleF(10, 10, 0, 5)));
+        Assert.True(classQuadTree.RectanglesIntersect(rec, new RectangleF(10, 10, 0, 5)));
     }
 
     [Fact]
@@ -96,6 +99,13 @@ public class QuadTreeImagesAndFormTests
         Assert.Equal("bar", cLoaded.ImageName);
         Assert.Equal(8, cLoaded.Images.Count);
         for (int i = 0; i < 8; i++) MathAndTreeTests.AssertSamePixels(cImages.Images[i], cLoaded.Images[i]);
+
+        // A slot left empty is saved empty and comes back empty.
+        cImages.SetImage(0, null);
+        cImages.save(strFile);
+        cLoaded.load(strFile);
+        Assert.Null(cLoaded.Images[0]);
+        MathAndTreeTests.AssertSamePixels(cImages.Images[1], cLoaded.Images[1]);
     }
 
     [Fact]
