@@ -336,10 +336,10 @@ namespace SpriteCloneMachine_Gymnasts {
 			// The timer is turned off while the pass runs, so a tick cannot start a second pass
 			// partway through.
 			tmrAnimate.Enabled = false;
-			// The panel closes itself once no gymnasts remain.
-			if(lstGymnasts.Count == 0) Dispose();
+			// The panel closes itself once no gymnasts remain, or one was closed, and stops there.
+			if(lstGymnasts.Count == 0) { Dispose(); return; }
 			for(int intIndex = 0;intIndex < lstGymnasts.Count; intIndex ++) {
-		 		if(lstGymnasts[intIndex].IsDisposed) Dispose();
+		 		if(lstGymnasts[intIndex].IsDisposed) { Dispose(); return; }
 				formGymnast frm = lstGymnasts[intIndex];
 				if(frm.FSM == formGymnast.enuGymast_FSM.quit) {
 					// Removing the form moves the next one into this index. That one is then
