@@ -280,9 +280,11 @@ public class SpriteLibraryTests
         Assert.Throws<ArgumentOutOfRangeException>(() => Draw(cSprite, cData, 0));
 
         cData.cAnimationData.cAnimation = (classAnimation)cSprite.cAT_Animations.Search("Wave");
-        System.Threading.Tasks.Task<Bitmap> task = System.Threading.Tasks.Task.Run(() => Draw(cSprite, cData, 0));
-        Assert.True(task.Wait(10000), "the next draw still waits");
-        Assert.Equal(new Size(25, 29), task.Result.Size);
+        Bitmap bmp = null;
+        System.Threading.Thread thread = new System.Threading.Thread(() => bmp = Draw(cSprite, cData, 0)) { IsBackground = true };
+        thread.Start();
+        Assert.True(thread.Join(10000), "the next draw still waits");
+        Assert.Equal(new Size(25, 29), bmp.Size);
     }
 
     [Fact]
