@@ -243,9 +243,9 @@ namespace SpriteCloneMachine_Gymnasts
                     string colorName = targetColor.SearchKey;
                     List<classRotatedImage> lstFound = new List<classRotatedImage>();
 
-                    // A colour group needs at least the two hair limbs to be considered; smaller
-                    // groups are skipped without a message.
-                    if (lstSearchFor.Count >= 2)
+                    // A colour group needs at least the hair limbs' count of images to be
+                    // considered; smaller groups are skipped without a message.
+                    if (lstSearchFor.Count >= (int)enuGymnast_Hair._numLimbs_Hair)
                     {
                         string strWorkCopy = strTargets;
                         //does our [Color] have each one of our [Hair] images?
@@ -297,8 +297,8 @@ namespace SpriteCloneMachine_Gymnasts
                     string colorName = targetColor.SearchKey;
                     List<classRotatedImage> lstFound = new List<classRotatedImage>();
 
-                    // Four is the leotard limb count; groups below it are skipped silently.
-                    if (lstSearchFor.Count >= 4)
+                    // Groups with fewer images than leotard limbs are skipped silently.
+                    if (lstSearchFor.Count >= (int)enuGymnast_Leotard._numLimbs_Leotard)
                     {
                         string strWorkCopy = strTargets;
                         //does our [Color] have each one of our [Leotard] images?

@@ -56,8 +56,9 @@ namespace SpriteEditor_2017
 
 
         /// <summary>
-        /// A sprite's own NumImagesPerQuadrant decides how many bitmaps each image list writes and
-        /// reads. That field is what Save and Load use, not this constant.
+        /// The number a new sprite starts with. A sprite's own NumImagesPerQuadrant decides how many
+        /// bitmaps each image list writes and reads. That field is what Save and Load use, not this
+        /// constant.
         /// </summary>
         public const int conNumImagesPerQuadrant = 32;
 
@@ -99,7 +100,7 @@ namespace SpriteEditor_2017
             // The most recently built instance replaces any earlier one in the static field.
             instance = this;
             classSprite tmpSprite = null;
-            if ( cLimb_DoNotDraw == null) cLimb_DoNotDraw = classSprite_Limb.New("-do-not-draw-",ref tmpSprite);
+            if ( cLimb_DoNotDraw == null) cLimb_DoNotDraw = classSprite_Limb.New(classSprite.conDrawSequenceDoNotDraw,ref tmpSprite);
         }
       //remove whitespace from end of limb/animation name, then pad string recommended to be used before saving file
         public string FormatString(string str)
@@ -264,7 +265,7 @@ namespace SpriteEditor_2017
                             if (cFrame.lstDrawSequence[i] == null) // null is used to say "dont draw anything on this sequence.  used for layers"
                             {
                                 debug("before -do-not-draw-");
-                                formatter.Serialize(fs, FormatString("-do-not-draw-"));
+                                formatter.Serialize(fs, FormatString(classSprite.conDrawSequenceDoNotDraw));
                                 debug("after -do-not-draw-");
                             }
                             else
@@ -520,7 +521,7 @@ namespace SpriteEditor_2017
                     cSprite = new classSprite(strSpriteName);
                     // The new sprite comes with a default animation that is removed here, so that
                     // only the animations in the file are left.
-                    cSprite.Animation_Delete( "New Animation");
+                    cSprite.Animation_Delete( classSprite.conDefaultAnimationName);
 
                     debug("intNumimages");
                     // Must be read before any limb, because it sets how many bitmaps each image

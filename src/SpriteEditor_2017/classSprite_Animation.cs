@@ -320,7 +320,7 @@ namespace SpriteEditor_2017
             }
         }
         static public classMath3 cMath3 = new classMath3();
-        private int intNumImagesPerQuadrant = 32;
+        private int intNumImagesPerQuadrant = classSpriteMaker.conNumImagesPerQuadrant;
 
         static private System.Drawing.Bitmap bmpMasterLimb = null;
 

@@ -85,7 +85,7 @@ namespace SpriteEditor_2017
             cAT_LimbImages.Insert(ref objCLimbImages, cLimbImages.Name);
 
             // Create the array.
-            lstImages[intImageList_Index].bmpImages = new Bitmap[((cSprite != null) ? cSprite.NumImagesPerQuadrant : 32) * 4];
+            lstImages[intImageList_Index].bmpImages = new Bitmap[((cSprite != null) ? cSprite.NumImagesPerQuadrant : classSpriteMaker.conNumImagesPerQuadrant) * 4];
 
             // Sprite's lists and trees point to this limb.
             if (Sprite != null)
