@@ -276,32 +276,32 @@ public class classGraphics
         }
         public Bitmap rotateImage(Bitmap bmpInput, double dblRadians, Color clrTransparent)
         {
-            classMath3.myPointF ptMax = new classMath3.myPointF((double)(bmpInput.Width / 2), (double)(bmpInput.Height / 2));
+            classMath3.myPointF ptMax = new classMath3.myPointF(bmpInput.Width / 2, bmpInput.Height / 2);
             Point[] corners = new Point[4];
 
             { //start corners[0]
-                classMath3.myPointF ptA = new classMath3.myPointF((double)(0), (double)(0));
+                classMath3.myPointF ptA = new classMath3.myPointF(0, 0);
                 classMath3.myPointF ptB = new classMath3.myPointF(ptA.X - ptMax.X, ptA.Y - ptMax.Y);
                 classMath3.classRadialCoordinate clsX = new classMath3.classRadialCoordinate(ptB);
                 clsX.Radians -= dblRadians;
                 corners[0] = classMath3.instance.AddTwoPoints(ptMax, clsX.toPointF());
             } //end corners[0]
             { //start corners[1]
-                classMath3.myPointF ptA = new classMath3.myPointF((double)(bmpInput.Width - 1), (double)(0));
+                classMath3.myPointF ptA = new classMath3.myPointF(bmpInput.Width - 1, 0);
                 classMath3.myPointF ptB = new classMath3.myPointF(ptA.X - ptMax.X, ptA.Y - ptMax.Y);
                 classMath3.classRadialCoordinate clsX = new classMath3.classRadialCoordinate(ptB);
                 clsX.Radians -= dblRadians;
                 corners[1] = classMath3.instance.AddTwoPoints(ptMax, clsX.toPointF());
             } //end corners[1]
             { //start corners[2]
-                classMath3.myPointF ptA = new classMath3.myPointF((double)(bmpInput.Width - 1), (double)(bmpInput.Height - 1));
+                classMath3.myPointF ptA = new classMath3.myPointF(bmpInput.Width - 1, bmpInput.Height - 1);
                 classMath3.myPointF ptB = new classMath3.myPointF(ptA.X - ptMax.X, ptA.Y - ptMax.Y);
                 classMath3.classRadialCoordinate clsX = new classMath3.classRadialCoordinate(ptB);
                 clsX.Radians -= dblRadians;
                 corners[2] = classMath3.instance.AddTwoPoints(ptMax, clsX.toPointF());
             } //end corners[2]
             { //start corners[3]
-                classMath3.myPointF ptA = new classMath3.myPointF((double)(0), (double)(bmpInput.Height - 1));
+                classMath3.myPointF ptA = new classMath3.myPointF(0, bmpInput.Height - 1);
                 classMath3.myPointF ptB = new classMath3.myPointF(ptA.X - ptMax.X, ptA.Y - ptMax.Y);
                 classMath3.classRadialCoordinate clsX = new classMath3.classRadialCoordinate(ptB);
                 clsX.Radians -= dblRadians;

@@ -500,8 +500,7 @@ namespace SpriteCloneMachine_Gymnasts
                         {
                             object oKEY = lstFiles[i];
 
-                            string TEMP = lstFiles[i];
-                            System.Diagnostics.Debug.Print(TEMP);
+                            System.Diagnostics.Debug.Print(lstFiles[i]);
                             cAT_RotatedFiles.Insert(ref oKEY, lstFiles[i]);
                         }
                     }
@@ -988,7 +987,6 @@ namespace SpriteCloneMachine_Gymnasts
                                         }
                                     }
                                 }
-                                List<classSprite_Limb.classSprite_Limb_Images> lstGeneral = (List<classSprite_Limb.classSprite_Limb_Images>)cUniform.cAT_LimbImages_ByLimb.Search(cLimb.Name);
                                 break;
                             case classUniform.enuTypeAppearance.SkintoneLeotard:
                                 List<classSprite_Limb.classSprite_Limb_Images> lstLimbImages = (List<classSprite_Limb.classSprite_Limb_Images>)cFilter.Search(strLimbName);
@@ -1046,7 +1044,6 @@ namespace SpriteCloneMachine_Gymnasts
 
 
                                 //merge the above images into one image
-                                Bitmap[] baTemp = new Bitmap[4 * formSpriteCloneMachine_Gymnasts.cSprite.NumImagesPerQuadrant];
                                 lstImages[iImage] = new classSprite_Limb.classSprite_Limb_Images();
                                 lstImages[iImage].Name = cLimb.lstImages[iImage].Name;
                                 lstImages[iImage].bmpImages = new Bitmap[4 * formSpriteCloneMachine_Gymnasts.cSprite.NumImagesPerQuadrant];

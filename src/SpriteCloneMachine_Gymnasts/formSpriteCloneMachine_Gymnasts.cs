@@ -189,11 +189,11 @@ namespace SpriteCloneMachine_Gymnasts {
 			// before the first that failed is then used, with the smallest as the floor.
 			do {
 				intIndex++;
-				cSize = TextRenderer.MeasureText(txtInfo.Text, new Font(strFontName, (float)intsFontSize[intIndex], FontStyle.Bold | FontStyle.Italic));
+				cSize = TextRenderer.MeasureText(txtInfo.Text, new Font(strFontName, intsFontSize[intIndex], FontStyle.Bold | FontStyle.Italic));
 			} while (cSize.Width < txtInfo.Width && cSize.Height < txtInfo.Height && intIndex < intsFontSize.Length - 1);
 			// The size is measured in bold italic but applied as regular, so the text fits with
 			// some room to spare.
-			txtInfo.Font = new Font(strFontName, (float)intsFontSize[(intIndex > 0) ? intIndex - 1 : 0], FontStyle.Regular);
+			txtInfo.Font = new Font(strFontName, intsFontSize[(intIndex > 0) ? intIndex - 1 : 0], FontStyle.Regular);
 
         }
 

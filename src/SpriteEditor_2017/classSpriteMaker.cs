@@ -295,13 +295,13 @@ namespace SpriteEditor_2017
 
 
                             debug("before Angle" + cLimbData.Angle.ToString());
-                            // The double casts fix the stored type. Load unboxes these values
-                            // straight to double, so the type written here has to match.
-                            formatter.Serialize(fs, (double)cLimbData.Angle);
+                            // Load unboxes these values straight to double, so the type written
+                            // here has to match.
+                            formatter.Serialize(fs, cLimbData.Angle);
                             debug("after Angle" + cLimbData.Angle.ToString());
 
                             debug("before SCMag_Factor" + cLimbData.SlaveContactMagnitude_Factor.ToString());
-                            formatter.Serialize(fs, (double)cLimbData.SlaveContactMagnitude_Factor);
+                            formatter.Serialize(fs, cLimbData.SlaveContactMagnitude_Factor);
                             debug("after SCMag_Factor" + cLimbData.SlaveContactMagnitude_Factor.ToString());
 
                             debug("before ptDrawTL.x" + cLimbData.ptDrawCenter.X.ToString());
@@ -361,19 +361,19 @@ namespace SpriteEditor_2017
                 debug("after LimbMaster.Name " + cLimb.Hinge.Limb_Master.Name);
 
                 debug("before cmRad");
-                formatter.Serialize(fs, (double)cLimb.Hinge.Contact.Master.Radians);
+                formatter.Serialize(fs, cLimb.Hinge.Contact.Master.Radians);
                 debug("after cmRad " + cLimb.Hinge.Contact.Master.Radians.ToString());
 
                 debug("before cmMag ");
-                formatter.Serialize(fs, (double)cLimb.Hinge.Contact.Master.Magnitude);
+                formatter.Serialize(fs, cLimb.Hinge.Contact.Master.Magnitude);
                 debug("after cmMag " + cLimb.Hinge.Contact.Master.Magnitude.ToString());
 
                 debug("before csRad");
-                formatter.Serialize(fs, (double)cLimb.Hinge.Contact.Slave.Radians);
+                formatter.Serialize(fs, cLimb.Hinge.Contact.Slave.Radians);
                 debug("after csRad " + cLimb.Hinge.Contact.Slave.Radians.ToString());
 
                 debug("before csMag");
-                formatter.Serialize(fs, (double)cLimb.Hinge.Contact.Slave.Magnitude);
+                formatter.Serialize(fs, cLimb.Hinge.Contact.Slave.Magnitude);
                 debug("after csMag " + cLimb.Hinge.Contact.Slave.Magnitude.ToString());
             }
             else
@@ -386,19 +386,19 @@ namespace SpriteEditor_2017
                 debug("after MasterLimbName " + conMasterLimb_MasterLimb);
 
                 debug("before cmRad");
-                formatter.Serialize(fs, (double)conMasterLimb_Contact_MasterRad);
+                formatter.Serialize(fs, conMasterLimb_Contact_MasterRad);
                 debug("after cmRad " + conMasterLimb_Contact_MasterRad);
 
                 debug("before cmMag");
-                formatter.Serialize(fs, (double)conMasterLimb_Contact_MasterMag);
+                formatter.Serialize(fs, conMasterLimb_Contact_MasterMag);
                 debug("after cmMag " + conMasterLimb_Contact_MasterMag);
 
                 debug("before csRad");
-                formatter.Serialize(fs, (double)conMasterLimb_Contact_SlaveRad);
+                formatter.Serialize(fs, conMasterLimb_Contact_SlaveRad);
                 debug("after csRad " + conMasterLimb_Contact_SlaveRad);
 
                 debug("before csMag");
-                formatter.Serialize(fs, (double)conMasterLimb_Contact_SlaveMag);
+                formatter.Serialize(fs, conMasterLimb_Contact_SlaveMag);
                 debug("after csMag " + conMasterLimb_Contact_SlaveMag);
             }
 
@@ -599,7 +599,7 @@ namespace SpriteEditor_2017
                             if ( cLimb != null && cLimb.lstImages != null )
                             {
                                 cLimb.lstImages.Add(cList);
-                                object objLimbImage = (object)cList;
+                                object objLimbImage = cList;
                                 cLimb.cAT_LimbImages.Insert(ref objLimbImage, cList.Name);
                             }
                             debug("after Image list name:" + cList.Name);
@@ -713,7 +713,6 @@ namespace SpriteEditor_2017
                                 cFrame.Limb_DrawRelativeTo = (classSprite_Limb)cSprite.cAT_Limbs.Search(strLimbRelativeTo);
                                 debug("after Limb_DrawRelativeTo " + cFrame.ptTL.Y.ToString());
 
-                                Int32 indexOfDoNotDraw = 0;
                                 debug("before NumInDrawSequence");
                                 Int32 intNumInDrawSequence = (Int32)formatter.Deserialize(fs);
                                 debug("after NumInDrawSequence " + intNumInDrawSequence.ToString());
@@ -728,9 +727,6 @@ namespace SpriteEditor_2017
                                     debug ("-----------------------------Limb[" + intLimb.ToString() + "]" + limbNameInDrawSequence + "-------------------");
                                     classSprite_Limb cLimbInDrawSequence = (classSprite_Limb)cSprite.cAT_Limbs.Search(limbNameInDrawSequence);
                                     cFrame.lstDrawSequence.Add(cLimbInDrawSequence);
-                                    // The position of the last null slot is tracked, but nothing
-                                    // reads it afterward.
-                                    if (cLimbInDrawSequence == null) indexOfDoNotDraw = cFrame.lstDrawSequence.Count;
                                 }
 
                                 debug("----------------------------------forEach LimbToDraw");
@@ -761,9 +757,7 @@ namespace SpriteEditor_2017
                                     debug("after Angle " + cLimbData.Angle.ToString());
 
                                     debug("before SCMag_Factor");
-                                    long nextValueForSC = fs.Position;
-                                    double argh = (double)formatter.Deserialize(fs);
-                                    cLimbData.SlaveContactMagnitude_Factor = argh;
+                                    cLimbData.SlaveContactMagnitude_Factor = (double)formatter.Deserialize(fs);
 
                                     debug("after SCMag_Factor " + cLimbData.SlaveContactMagnitude_Factor.ToString());
 
@@ -794,7 +788,7 @@ namespace SpriteEditor_2017
                         debugSave();
                         throw;
                     }
-                        object objAni = (object)cAnimation;
+                        object objAni = cAnimation;
                         cSprite.cAT_Animations.Insert(ref objAni, cAnimation.Name); 
                     }
                     eDebugOutput = enuDebugOutput.none;

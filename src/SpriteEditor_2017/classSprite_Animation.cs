@@ -121,7 +121,6 @@ namespace SpriteEditor_2017
         }
         public void ChangeName(string NewName)
         {
-            classAnimation Animation = this;
             Name = NewName;
             List<classAlphaNumTree.classTraversalReport_Record> lstRecord = cSprite.cAT_Animations.TraverseTree_InOrder();
             // The animation tree is keyed by name, so after a rename it is rebuilt from an
@@ -654,7 +653,6 @@ namespace SpriteEditor_2017
                     setDrawPoints(ref cLimb_Master, ref cAnimation, ref cFrame);
 
                     size = new Size(cFrame.ptBR.X - cFrame.ptTL.X, cFrame.ptBR.Y - cFrame.ptTL.Y);
-                    Point ptCenter = new Point(size.Width / 2, size.Height / 2);
 
                     // A frame with no placed limbs gives a zero-sized box; the master limb's own image
                     // is used instead and the bounds are set to its size.
@@ -830,7 +828,6 @@ namespace SpriteEditor_2017
             // bounds; others keep the unrotated first image.
             if (cLimb != null && cLimb.SetDrawPosition && cLimb.Hinge != null && cLimb.Hinge.Limb_Master != null)
             {
-                string str = cLimb.Name;
                 Point ptMasterMaster = cLimb.Hinge.Limb_Master.ptDrawCenter;
                 // The hinge's contact point on the master limb, rotated by the master's draw angle
                 // and scaled.

@@ -440,9 +440,6 @@ namespace SpriteEditor_2017
             cSprite = Sprite;
             cLimb_Master = limb_Master;
             cLimb_Slave = limb_Slave;
-
-            // This object
-            object objThis = this;
         }
         #endregion
         #region PublicAccess -- Storage
