@@ -588,14 +588,112 @@ namespace SpriteCloneMachine_Gymnasts
         /// 60 pixels above the top (walking down) or 60 below the bottom (walking up), chosen by
         /// the parity of a random number.
         /// </summary>
-        public enuGymast_FSM FSM { get { return eFSM; } set { if (eFSM != value) { eFSM = value; switch (eFSM) { case enuGymast_FSM.newBorn: break; case enuGymast_FSM.entering: intRepCounter = 0; intMaxReps = 10000; int offset = 60; cData.cAnimationData.intFrameIndex = 0; cData.pt = new Point(); int xBorder = 100; cData.pt.X = xBorder + cRnd.getInt(0, Screen.PrimaryScreen.WorkingArea.Width - (2 * xBorder)); if (cRnd.getInt(0, 128) % 2 == 0) { cData.pt.Y = -offset; cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkDown00]; } else { cData.pt.Y = Screen.PrimaryScreen.WorkingArea.Height + offset; cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkUp00]; } Location = cData.pt; break; case enuGymast_FSM.exiting: intRepCounter = 0; intMaxReps = 10000; cData.cAnimationData.intFrameIndex = 0; if (cRnd.getInt(0, 128) % 2 == 0) { intRepCounter = 0; cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkDown00]; } else { cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkUp00]; } break; case enuGymast_FSM.frolicking: intMaxReps = 0; break; case enuGymast_FSM.waving: intRepCounter = 0; intMaxReps = 1; cData.cAnimationData.intFrameIndex = 0; cData.cAnimationData.cAnimation = (cRnd.getInt(0, 128) % 2 == 0) ? cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.Waving_LeftHand00] : cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.Waving_RightHand00]; break; case enuGymast_FSM.DontTouchMe: cData.cAnimationData.intFrameIndex = 0; string strAnimation = ""; switch (eDontTouchMe) { case enuDontTouchMe.BL: strAnimation = enuGymnast_Animations.DontTouchMe_BL00.ToString(); break; case enuDontTouchMe.BR: strAnimation = enuGymnast_Animations.DontTouchMe_BR00.ToString(); break; case enuDontTouchMe.TL: strAnimation = enuGymnast_Animations.DontTouchMe_TL00.ToString(); break; case enuDontTouchMe.TR: strAnimation = enuGymnast_Animations.DontTouchMe_TR00.ToString(); break; } strAnimation = strAnimation.Substring(0, strAnimation.Length - 2); cData.cAnimationData.cAnimation = (classAnimation)cData.cAnimationData.cSprite.cAT_Animations.Search(strAnimation); break; case enuGymast_FSM.quit: break; } } } } public enum enuDontTouchMe { TL, TR, BL, BR, }
+        public enuGymast_FSM FSM
+        {
+            get { return eFSM; }
+            set
+            {
+                if (eFSM != value)
+                {
+                    eFSM = value;
+                    switch (eFSM)
+                    {
+                        case enuGymast_FSM.newBorn:
+                            break;
+                        case enuGymast_FSM.entering:
+                            intRepCounter = 0;
+                            intMaxReps = 10000;
+                            int offset = 60;
+                            cData.cAnimationData.intFrameIndex = 0;
+                            cData.pt = new Point();
+                            int xBorder = 100;
+                            cData.pt.X = xBorder + cRnd.getInt(0, Screen.PrimaryScreen.WorkingArea.Width - (2 * xBorder));
+                            if (cRnd.getInt(0, 128) % 2 == 0)
+                            {
+                                cData.pt.Y = -offset;
+                                cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkDown00];
+                            }
+                            else
+                            {
+                                cData.pt.Y = Screen.PrimaryScreen.WorkingArea.Height + offset;
+                                cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkUp00];
+                            }
+                            Location = cData.pt;
+                            break;
+                        case enuGymast_FSM.exiting:
+                            intRepCounter = 0;
+                            intMaxReps = 10000;
+                            cData.cAnimationData.intFrameIndex = 0;
+                            if (cRnd.getInt(0, 128) % 2 == 0)
+                            {
+                                intRepCounter = 0;
+                                cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkDown00];
+                            }
+                            else
+                            {
+                                cData.cAnimationData.cAnimation = cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.WalkUp00];
+                            }
+                            break;
+                        case enuGymast_FSM.frolicking:
+                            intMaxReps = 0;
+                            break;
+                        case enuGymast_FSM.waving:
+                            intRepCounter = 0;
+                            intMaxReps = 1;
+                            cData.cAnimationData.intFrameIndex = 0;
+                            cData.cAnimationData.cAnimation = (cRnd.getInt(0, 128) % 2 == 0) ? cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.Waving_LeftHand00] : cData.cAnimationData.cSprite.lstAnimations[(int)enuGymnast_Animations.Waving_RightHand00];
+                            break;
+                        case enuGymast_FSM.DontTouchMe:
+                            cData.cAnimationData.intFrameIndex = 0;
+                            string strAnimation = "";
+                            switch (eDontTouchMe)
+                            {
+                                case enuDontTouchMe.BL:
+                                    strAnimation = enuGymnast_Animations.DontTouchMe_BL00.ToString();
+                                    break;
+                                case enuDontTouchMe.BR:
+                                    strAnimation = enuGymnast_Animations.DontTouchMe_BR00.ToString();
+                                    break;
+                                case enuDontTouchMe.TL:
+                                    strAnimation = enuGymnast_Animations.DontTouchMe_TL00.ToString();
+                                    break;
+                                case enuDontTouchMe.TR:
+                                    strAnimation = enuGymnast_Animations.DontTouchMe_TR00.ToString();
+                                    break;
+                            }
+                            strAnimation = strAnimation.Substring(0, strAnimation.Length - 2);
+                            cData.cAnimationData.cAnimation = (classAnimation)cData.cAnimationData.cSprite.cAT_Animations.Search(strAnimation);
+                            break;
+                        case enuGymast_FSM.quit:
+                            break;
+                    }
+                }
+            }
+        }
+        public enum enuDontTouchMe { TL, TR, BL, BR, }
         public classSpriteData cData = new classSpriteData();
         /// <summary>
         /// The last two characters of each animation name are a repeat bound and are cut off to
         /// find the animation by name. Example: Squat20 looks up "Squat" and sets intMaxReps to 1 +
         /// a random value from getInt(0, 20); a bound of 00 sets intMaxReps to 0.
         /// </summary>
-        private enuGymnast_Animations eGymnast_Animation { get { return _eGymnast_Animation; } set { _eGymnast_Animation = value; string strName = _eGymnast_Animation.ToString(); string strAnimation = strName.Substring(0, strName.Length - 2); string strIterations = strName.Substring(strAnimation.Length); int iterations = Convert.ToInt32(strIterations); if (iterations > 0) intMaxReps = 1 + cRND.getInt(0, iterations); else intMaxReps = 0; cData.cAnimationData.cAnimation = (classAnimation)cData.cAnimationData.cSprite.cAT_Animations.Search(strAnimation); intRepCounter = 0; cData.cAnimationData.intFrameIndex = 0; } }
+        private enuGymnast_Animations eGymnast_Animation
+        {
+            get { return _eGymnast_Animation; }
+            set
+            {
+                _eGymnast_Animation = value;
+                string strName = _eGymnast_Animation.ToString();
+                string strAnimation = strName.Substring(0, strName.Length - 2);
+                string strIterations = strName.Substring(strAnimation.Length);
+                int iterations = Convert.ToInt32(strIterations);
+                if (iterations > 0) intMaxReps = 1 + cRND.getInt(0, iterations);
+                else intMaxReps = 0;
+                cData.cAnimationData.cAnimation = (classAnimation)cData.cAnimationData.cSprite.cAT_Animations.Search(strAnimation);
+                intRepCounter = 0;
+                cData.cAnimationData.intFrameIndex = 0;
+            }
+        }
         #region Variables
         classMath3.classRandom cRND = new classMath3.classRandom();
         classMath3 cMath3 = new classMath3();
